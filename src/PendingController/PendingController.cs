@@ -6,6 +6,7 @@ using JallaNix.DTO;
 using MySql.Data.MySqlClient;
 using HtmlAgilityPack;
 using System.IO;
+using System.Configuration;
 using iTextSharp.text.pdf;
 using System.Net.Mail;
 using iTextSharp.text.html.simpleparser;
@@ -24,6 +25,8 @@ namespace JallaNix
         }
 
         public string ConnectionString { set; get; }
+
+        static readonly string WebRoot = ConfigurationManager.AppSettings["webRoot"];
 
         public void execute(Dictionary<String, Pendentes> pendentes, Dictionary<String, List<PendingReport>> reports)
         {
@@ -466,7 +469,7 @@ namespace JallaNix
 
             if (emails.Count > 0)
             {
-                return Email.send("Comunicação da Administração de Condomínios", "Enviamos em anexo o documento. <br/> Este email foi enviado por um processo automático, por favor não responder.", Path.Combine("D:\\wamp\\www", femail), emails, out message);
+                return Email.send("Comunicação da Administração de Condomínios", "Enviamos em anexo o documento. <br/> Este email foi enviado por um processo automático, por favor não responder.", Path.Combine(WebRoot, femail), emails, out message);
             }
             else
             {
@@ -498,7 +501,7 @@ namespace JallaNix
                     String basePath;
 
                     fileName = String.Format("{0} [{1}] {2}{3}.pdf", new object[] { lst[0].Condominio.CondominioCodigo, DateTime.Now.ToLongTimeString().Replace(":", ""), DateTime.Now.Millisecond, "Ausentes" });
-                    basePath = Path.GetFullPath("D:\\wamp\\www\\web\\documentos");
+                    basePath = Path.GetFullPath(Path.Combine(WebRoot, "web", "documentos"));
                     if (!Directory.Exists(basePath))
                     {
                         Directory.CreateDirectory(basePath);
@@ -547,7 +550,7 @@ namespace JallaNix
                     try
                     {
                         fileName = String.Format("{0} [{1}] {2}_AR_Ausentes.pdf", new object[] { lst[0].Condominio.CondominioCodigo, DateTime.Now.ToLongTimeString().Replace(":", ""), DateTime.Now.Millisecond });
-                        basePath = Path.GetFullPath("D:\\wamp\\www\\web\\documentos");
+                        basePath = Path.GetFullPath(Path.Combine(WebRoot, "web", "documentos"));
                         if (!Directory.Exists(basePath))
                         {
                             Directory.CreateDirectory(basePath);
@@ -583,7 +586,7 @@ namespace JallaNix
                     try
                     {
                         fileName = String.Format("{0} [{1}] {2}_ARC_Ausentes.pdf", new object[] { lst[0].Condominio.CondominioCodigo, DateTime.Now.ToLongTimeString().Replace(":", ""), DateTime.Now.Millisecond });
-                        basePath = Path.GetFullPath("D:\\wamp\\www\\web\\documentos");
+                        basePath = Path.GetFullPath(Path.Combine(WebRoot, "web", "documentos"));
                         if (!Directory.Exists(basePath))
                         {
                             Directory.CreateDirectory(basePath);
@@ -665,7 +668,7 @@ namespace JallaNix
             try
             {
                 fileName = String.Format("{0} [{1}] {2}{3}{4}.pdf", new object[] { report.Condominio.CondominioCodigo, report.Pagador.PagadorCodigo, DateTime.Now.ToLongTimeString().Replace(":", ""), DateTime.Now.Millisecond, getExtension(enviarEmail, enviarCarta, enviarCartaReg, enviarCartaRegAR) });
-                basePath = Path.GetFullPath("D:\\wamp\\www\\web\\documentos");
+                basePath = Path.GetFullPath(Path.Combine(WebRoot, "web", "documentos"));
                 if (!Directory.Exists(basePath))
                 {
                     Directory.CreateDirectory(basePath);
@@ -782,7 +785,7 @@ namespace JallaNix
             try
             {
                 String fileName = String.Format("{0} [{1}] {2}{3}_AR.pdf", new object[] { report.Condominio.CondominioCodigo, report.Pagador.PagadorCodigo, DateTime.Now.ToLongTimeString().Replace(":", ""), DateTime.Now.Millisecond });
-                String basePath = Path.GetFullPath("D:\\wamp\\www\\web\\documentos");
+                String basePath = Path.GetFullPath(Path.Combine(WebRoot, "web", "documentos"));
                 if (!Directory.Exists(basePath))
                 {
                     Directory.CreateDirectory(basePath);
@@ -826,7 +829,7 @@ namespace JallaNix
             try
             {
                 String fileName = String.Format("{0} [{1}] {2}{3}_R.pdf", new object[] { report.Condominio.CondominioCodigo, report.Pagador.PagadorCodigo, DateTime.Now.ToLongTimeString().Replace(":", ""), DateTime.Now.Millisecond });
-                String basePath = Path.GetFullPath("D:\\wamp\\www\\web\\documentos");
+                String basePath = Path.GetFullPath(Path.Combine(WebRoot, "web", "documentos"));
                 if (!Directory.Exists(basePath))
                 {
                     Directory.CreateDirectory(basePath);
@@ -897,11 +900,11 @@ namespace JallaNix
         private void copyPendentes(MySqlConnection cn, PendingReport inReport, String femail, string fcarta, string fcartar, string fcartarar, String fcartararc)
         {
 
-            femail = femail.Replace("D:\\wamp\\www\\", "\\");
-            fcarta = fcarta.Replace("D:\\wamp\\www\\", "\\");
-            fcartar = fcartar.Replace("D:\\wamp\\www\\", "\\");
-            fcartarar = fcartarar.Replace("D:\\wamp\\www\\", "\\");
-            fcartararc = fcartararc.Replace("D:\\wamp\\www\\", "\\");
+            femail = femail.Replace(WebRoot, "");
+            fcarta = fcarta.Replace(WebRoot, "");
+            fcartar = fcartar.Replace(WebRoot, "");
+            fcartarar = fcartarar.Replace(WebRoot, "");
+            fcartararc = fcartararc.Replace(WebRoot, "");
 
             StringBuilder sb = new StringBuilder();
             sb.Append("delete from historico where pendenteId = @pendenteId");
@@ -966,11 +969,11 @@ namespace JallaNix
         private void movePendentes(MySqlConnection cn, PendingReport inReport, String femail, string fcarta, string fcartar, string fcartarar, String fcartararc)
         {
 
-            femail = femail.Replace("D:\\wamp\\www\\", "\\");
-            fcarta = fcarta.Replace("D:\\wamp\\www\\", "\\");
-            fcartar = fcartar.Replace("D:\\wamp\\www\\", "\\");
-            fcartarar = fcartarar.Replace("D:\\wamp\\www\\", "\\");
-            fcartararc = fcartararc.Replace("D:\\wamp\\www\\", "\\");
+            femail = femail.Replace(WebRoot, "");
+            fcarta = fcarta.Replace(WebRoot, "");
+            fcartar = fcartar.Replace(WebRoot, "");
+            fcartarar = fcartarar.Replace(WebRoot, "");
+            fcartararc = fcartararc.Replace(WebRoot, "");
 
             StringBuilder sb = new StringBuilder();
             sb.Append("select count(*) from historico where pendenteId = @pendenteId");
@@ -1090,7 +1093,7 @@ namespace JallaNix
                         string femail = reader.GetString(0);
                         if (femail == null || femail.Length > 0)
                         {
-                            FileInfo femailFile = new FileInfo("D:\\wamp\\www" + femail);
+                            FileInfo femailFile = new FileInfo(WebRoot + femail);
                             femailFile.Delete();
                         }
                     }
@@ -1102,7 +1105,7 @@ namespace JallaNix
                         string fcarta = reader.GetString(1);
                         if (fcarta == null || fcarta.Length > 0)
                         {
-                            FileInfo fcartaFile = new FileInfo("D:\\wamp\\www" + fcarta);
+                            FileInfo fcartaFile = new FileInfo(WebRoot + fcarta);
                             fcartaFile.Delete();
                         }
                     }
@@ -1113,7 +1116,7 @@ namespace JallaNix
                         string fcartar = reader.GetString(2);
                         if (fcartar == null || fcartar.Length > 0)
                         {
-                            FileInfo fcartarFile = new FileInfo("D:\\wamp\\www" + fcartar);
+                            FileInfo fcartarFile = new FileInfo(WebRoot + fcartar);
                             fcartarFile.Delete();
                         }
                     }
@@ -1124,7 +1127,7 @@ namespace JallaNix
                         string fcartarar = reader.GetString(3);
                         if (fcartarar == null || fcartarar.Length > 0)
                         {
-                            FileInfo fcartarFile = new FileInfo("D:\\wamp\\www" + fcartarar);
+                            FileInfo fcartarFile = new FileInfo(WebRoot + fcartarar);
                             fcartarFile.Delete();
                         }
                     }
@@ -1135,7 +1138,7 @@ namespace JallaNix
                         string fcartararc = reader.GetString(4);
                         if (fcartararc == null || fcartararc.Length > 0)
                         {
-                            FileInfo fcartarFile = new FileInfo("D:\\wamp\\www" + fcartararc);
+                            FileInfo fcartarFile = new FileInfo(WebRoot + fcartararc);
                             fcartarFile.Delete();
                         }
                     }

@@ -11,8 +11,8 @@ namespace JallaNix.Processes
         public void run(bool todos)
         {
 
-            PendingControllerNew pController = new PendingControllerNew();
-            pController.ConnectionString = this.LocationManager.ConnectionStringSQL;
+            PendingController pController = new PendingController();
+            pController.ConnectionString = this.LocationManager.ConnectionString;
 
             List<Pagador> listaPagadores = pController.retrievePagadores();
 

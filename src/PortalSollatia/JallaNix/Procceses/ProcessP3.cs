@@ -175,7 +175,7 @@ namespace JallaNix.Processes
         private void enablePin(bool saida1, bool saida2)
         {
             HttpStatusCode httpStatusCode;
-            string url = "http://laundry-controller.example:86/FanController.php";
+            string url = LocationManager.URLControlador + "/FanController.php";
             NameValueCollection data = new NameValueCollection();
             data.Add("admin", "YOUR_CONTROLLER_PASSWORD");
             string method = "GET";
@@ -212,7 +212,7 @@ namespace JallaNix.Processes
                 return;
             }
             HttpStatusCode httpStatusCode;
-            string url = "http://laundry-controller.example:86/NetController.php";
+            string url = LocationManager.URLControlador + "/NetController.php";
             NameValueCollection data = new NameValueCollection();
             data.Add("admin", "YOUR_CONTROLLER_PASSWORD");
             string method = "GET";

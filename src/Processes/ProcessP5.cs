@@ -1,0 +1,9 @@
+namespace JallaNix.Processes
+{
+    public class ProcessP5 : Process
+    {
+        public void run()
+        {
+        }
+    }
+}

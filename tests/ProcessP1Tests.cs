@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using JallaNix.Processes;
+using Xunit;
+
+namespace JallaNix.Tests
+{
+    public class ProcessP1Tests : Base
+    {
+        public ProcessP1Tests()
+        {
+            Executa("insert into licenca values (1, 'Gestão Exemplo Lda', 'Rua da Empresa 1\n1000-001 Lisboa')");
+            Executa("insert into condominio values ('C1', 'Condomínio Jardim', 'Rua do Jardim 10\n1000-100 Lisboa', '900000001')");
+            Executa("insert into conta values (1, 'PT50000000000000000000001', 'Banco Exemplo')");
+            Executa("insert into contacondominio values ('C1', 1, 1)");
+            Executa("insert into procurador values ('PR1', 'Dr. Rui Lopes', 'Av. Advogados 5\n1000-500 Lisboa', 'rui@advogados.example', '', '')");
+            Executa("insert into modelo values (1, 'Convocatória', @p0)",
+                "<p><b>@cnome@</b><br/>@cmorada1@</p><p>@conjuge@@nome@<br/>@morada1@<br/>@morada2@</p><p>@localizacao@, @data@ - @assunto@</p><p>@registo@</p><p>@corpo@</p>@#extracto#@<p>@se-debito@</p><p>@transf@</p>");
+            Executa("insert into textos values (1, 'corpo', 'Convocamos V. Exa. para a assembleia de @v1@.')");
+            Executa("insert into modelo2textoscustom values (1, 1)");
+            Executa("insert into pendentes (id, datainicio, tipooperacao, estado, condominio) values (1, now(), 'CORR', 'P', 'C1')");
+        }
+
+        protected static void Pagador(string codigo, string nome, string email, string procurador = null)
+        {
+            Executa("insert into pagador (codpagador, nome, obs, morada, moradafact, email, codprocurador) values (@p0, @p1, '', 'Rua do Jardim 10, 1.º\n1000-100 Lisboa', '', @p2, @p3)",
+                codigo, nome, email, procurador);
+        }
+
+        protected static void Linha(int pendente, string pagador, string envio, string codigoRegisto = null, bool debitos = false)
+        {
+            Executa("insert into processamentopdf (pendenteid, condominio, pagador, modeloid, datacarta, localizacao, " + envio + ", incluidebitos, debstart, debend, codigoregisto, ata, valor1, startdate) " +
+                "values (@p0, 'C1', @p1, 1, '2026-12-01', 'Lisboa', 1, @p2, '2026-01-01', '2026-12-31', @p3, '12', '15 de Janeiro', now())", pendente, pagador, debitos, codigoRegisto);
+        }
+
+        static string[] Ficheiros(string fim)
+        {
+            return Directory.GetFiles(Documentos, "*" + fim);
+        }
+
+        [Fact]
+        public void CorrGeraCartasEnviaEmailEPassaAoHistorico()
+        {
+            Pagador("101", "Ana Sousa", "ana@example.org");
+            Pagador("102", "Bruno Dias", "", "PR1");
+            Pagador("103", "Carla Reis", "");
+            Pagador("104", "Duarte Melo", "");
+            Pagador("105", "Eva Pinto", "");
+            Linha(1, "101", "envioemail");
+            Linha(1, "102", "envioemail");
+            Linha(1, "103", "enviocarta");
+            Linha(1, "104", "enviocartar", "RR001PT");
+            Linha(1, "105", "enviocartarar", "RA002PT");
+
+            new ProcessP1().run();
+
+            Assert.Equal("C", Valor("select estado from pendentes where id = 1"));
+            Assert.Equal("0", Valor("select count(*) from processamentopdf"));
+            Assert.Equal("1", Valor("select count(*) from historico where pendenteid = 1"));
+            Assert.Single(Ficheiros("_email.pdf").Where(f => f.Contains("[101]")));
+            Assert.Single(Ficheiros("_carta.pdf"));
+            Assert.Single(Ficheiros("_carta_r.pdf"));
+            Assert.Single(Ficheiros("_carta_rar.pdf"));
+            Assert.Equal(2, Ficheiros("_R.pdf").Length);
+            Assert.Single(Ficheiros("_AR.pdf"));
+
+            string carta = TextoPdf(Ficheiros("_carta_rar.pdf")[0]);
+            Assert.Contains("Eva Pinto", carta);
+            Assert.Contains("Convocamos V. Exa. para a assembleia de 15 de Janeiro.", carta);
+            Assert.Contains("Correio registado com AR: RA002PT", carta);
+            Assert.Contains("Página 1", carta);
+            Assert.DoesNotContain("@", carta);
+            Assert.Contains("RA002PT", TextoPdf(Ficheiros("_AR.pdf")[0]));
+            Assert.Contains("Duarte Melo", TextoPdf(Ficheiros("_R.pdf").First(f => f.Contains("[104]"))));
+
+            var emails = Emails();
+            Assert.Equal(2, emails.Count);
+            Assert.Contains(emails, e => e.Contains("To: ana@example.org") && e.Contains("Comunicação da Administração de Condomínios") && e.Contains("_email.pdf"));
+            Assert.Contains(emails, e => e.Contains("To: rui@advogados.example"));
+        }
+    }
+}
