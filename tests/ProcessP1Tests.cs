@@ -71,6 +71,7 @@ namespace JallaNix.Tests
             Assert.Contains("Correio registado com AR: RA002PT", carta);
             Assert.Contains("Página 1", carta);
             Assert.DoesNotContain("@", carta);
+            Assert.DoesNotContain("transferência", carta);
             Assert.Contains("RA002PT", TextoPdf(Ficheiros("_AR.pdf")[0]));
             Assert.Contains("Duarte Melo", TextoPdf(Ficheiros("_R.pdf").First(f => f.Contains("[104]"))));
 
@@ -78,6 +79,100 @@ namespace JallaNix.Tests
             Assert.Equal(2, emails.Count);
             Assert.Contains(emails, e => e.Contains("To: ana@example.org") && e.Contains("Comunicação da Administração de Condomínios") && e.Contains("_email.pdf"));
             Assert.Contains(emails, e => e.Contains("To: rui@advogados.example"));
+        }
+    
+        [Fact]
+        public void CorrComDebitosPoeATabelaEATransferenciaNaCarta()
+        {
+            File.WriteAllText(Path.Combine(Dados, "stubs", "extracto.txt"),
+                "C1;101;20260115;Quota Janeiro;-50\nC1;101;20260215;Quota Fevereiro;-50\nC1;102;20260115;Quota de outro;-70\nC1;101;20250115;Quota de 2025;-40\n");
+            Pagador("101", "Ana Sousa", "");
+            Linha(1, "101", "enviocarta", null, true);
+
+            new ProcessP1().run();
+
+            string carta = TextoPdf(Ficheiros("_carta.pdf").Single());
+            Assert.Contains("Quota Fevereiro", carta);
+            Assert.Contains("-100.00", carta);
+            Assert.DoesNotContain("Quota de outro", carta);
+            Assert.DoesNotContain("Quota de 2025", carta);
+            Assert.Contains("Pagamento por transferência bancária para o NIB: PT50000000000000000000001 (Banco Exemplo)", carta.Replace("\n", " "));
+            Assert.Contains("Aproveita-se a oportunidade", carta);
+        }
+
+        [Fact]
+        public void AuseGeraCartasAvisosDeRecepcaoEGuiaDeRegistoColectivo()
+        {
+            Executa("update pendentes set tipooperacao = 'AUSE'");
+            for (int i = 1; i <= 8; i++)
+            {
+                Pagador("20" + i, "Pagador " + i, "");
+                Linha(1, "20" + i, "enviocartarar", "RC00" + i + "PT");
+            }
+
+            new ProcessP1().run();
+
+            Assert.Equal("C", Valor("select estado from pendentes where id = 1"));
+            Assert.Equal("0", Valor("select count(*) from processamentopdf"));
+            Assert.Equal("1", Valor("select count(*) from historico"));
+            string cartas = Ficheiros("Ausentes.pdf").Single(f => !f.Contains("_AR"));
+            Assert.Equal(8, PaginasPdf(cartas));
+            Assert.Contains("Pagador 8", TextoPdf(cartas));
+            Assert.Equal(8, PaginasPdf(Ficheiros("_AR_Ausentes.pdf").Single()));
+            string guia = Ficheiros("_ARC_Ausentes.pdf").Single();
+            Assert.Equal(2, PaginasPdf(guia));
+            string textoGuia = TextoPdf(guia);
+            Assert.Contains("Guia de Depósito para Registo Colectivo", textoGuia);
+            Assert.Contains("RC007PT", textoGuia);
+            Assert.Contains("RC008PT", textoGuia);
+        }
+
+        [Fact]
+        public void DelApagaOsFicheirosEAsLinhasDoPendente()
+        {
+            Pagador("101", "Ana Sousa", "");
+            Linha(1, "101", "enviocarta");
+            new ProcessP1().run();
+            string fcarta = Valor("select fcarta from historico where pendenteid = 1");
+            Assert.True(File.Exists(Path.Combine(Dados, "www") + fcarta));
+
+            Executa("update pendentes set estado = 'DEL'");
+            new ProcessP1().run();
+
+            Assert.Empty(Directory.GetFiles(Documentos));
+            Assert.Equal("0", Valor("select count(*) from historico"));
+            Assert.Equal("0", Valor("select count(*) from pendentes"));
+        }
+
+        [Fact]
+        public void EmailSemEnderecoOuQueFalhaFicaEmErro()
+        {
+            Pagador("101", "Ana Sousa", "");
+            Linha(1, "101", "envioemail");
+            new ProcessP1().run();
+            Assert.Equal("E", Valor("select estado from pendentes where id = 1"));
+            Assert.Equal("No email address", Valor("select message from pendentes where id = 1"));
+            Assert.Empty(Directory.GetFiles(Documentos));
+
+            Executa("update pagador set email = 'endereco invalido'");
+            new ProcessP1().run();
+            Assert.Equal("E", Valor("select estado from pendentes where id = 1"));
+            Assert.NotEqual("No email address", Valor("select message from pendentes where id = 1"));
+            Assert.Equal("1", Valor("select count(*) from processamentopdf"));
+            Assert.Empty(Emails());
+        }
+
+        [Fact]
+        public void CartaRegistadaSemCodigoFicaEmEspera()
+        {
+            Pagador("101", "Ana Sousa", "");
+            Linha(1, "101", "enviocartar");
+
+            new ProcessP1().run();
+
+            Assert.Equal("WP", Valor("select estado from pendentes where id = 1"));
+            Assert.Equal("1", Valor("select count(*) from processamentopdf"));
+            Assert.Empty(Ficheiros("_carta_r.pdf"));
         }
     }
 }

@@ -156,7 +156,7 @@ namespace iTextSharp.text.pdf
                 {
                     double larguraCelula = largura * relativeWidths[c] / total - 2 * Padding;
                     linhas[c] = cells[inicio + c].Phrase.Linhas(larguraCelula, out leadings[c]);
-                    leadings[c] /= 1.25;
+                    leadings[c] /= 1.5;
                     altura = Math.Max(altura, linhas[c].Count * leadings[c] + 2 * Padding);
                 }
                 document.QuebraSeNecessario(altura);

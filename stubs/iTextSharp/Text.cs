@@ -252,7 +252,15 @@ namespace iTextSharp.text
             {
                 return;
             }
-            fimPagina();
+            if (!paginaUsada && pdf.PageCount > 1)
+            {
+                gfx.Dispose();
+                pdf.Pages.RemoveAt(pdf.PageCount - 1);
+            }
+            else
+            {
+                fimPagina();
+            }
             pdf.Save(Stream, true);
             pdf = null;
         }
