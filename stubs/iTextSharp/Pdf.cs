@@ -64,8 +64,8 @@ namespace iTextSharp.text.pdf
     public class PdfContentByte
     {
         readonly Document document;
-        static XFont fonte;
-        static XBrush cor = XBrushes.Black;
+        XFont fonte;
+        XBrush cor = XBrushes.Black;
 
         internal PdfContentByte(Document document)
         {
