@@ -94,6 +94,13 @@ namespace JallaNix.Tests
             return Corre("pdftotext", "\"" + ficheiro + "\" -");
         }
 
+        // x of the left (xMin) or right (xMax) edge of the first word of a PDF that is text.
+        protected static double MargemPdf(string ficheiro, string texto, string margem)
+        {
+            Match m = Regex.Match(Corre("pdftotext", "-bbox \"" + ficheiro + "\" -"), "<word xMin=\"([\\d.]+)\" yMin=\"[\\d.]+\" xMax=\"([\\d.]+)\"[^>]*>" + Regex.Escape(texto) + "</word>");
+            return double.Parse(m.Groups[margem == "xMin" ? 1 : 2].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         protected static int PaginasPdf(string ficheiro)
         {
             return int.Parse(Regex.Match(Corre("pdfinfo", "\"" + ficheiro + "\""), @"Pages:\s+(\d+)").Groups[1].Value);

@@ -91,8 +91,10 @@ namespace JallaNix.Tests
 
             new ProcessP1().run();
 
-            string carta = TextoPdf(Ficheiros("_carta.pdf").Single());
+            string ficheiro = Ficheiros("_carta.pdf").Single(), carta = TextoPdf(ficheiro);
             Assert.Contains("Quota Fevereiro", carta);
+            Assert.Equal(MargemPdf(ficheiro, "Data", "xMin"), MargemPdf(ficheiro, "2026-01-15", "xMin"), 0);
+            Assert.Equal(MargemPdf(ficheiro, "-100.00", "xMax"), MargemPdf(ficheiro, "-50.00", "xMax"), 0);
             Assert.Contains("-100.00", carta);
             Assert.DoesNotContain("Quota de outro", carta);
             Assert.DoesNotContain("Quota de 2025", carta);
