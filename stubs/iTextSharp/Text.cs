@@ -28,9 +28,9 @@ namespace iTextSharp.text
         public const int BOTTOM_BORDER = 2;
         public const int LEFT_BORDER = 4;
         public const int RIGHT_BORDER = 8;
-        public const int BOX = 15;
+        internal const int BOX = 15;
 
-        public Rectangle(float width, float height)
+        internal Rectangle(float width, float height)
         {
             Width = width;
             Height = height;
@@ -140,7 +140,7 @@ namespace iTextSharp.text
         }
     }
 
-    public class Paragraph : Phrase
+    internal class Paragraph : Phrase
     {
         internal void Add(string text, Font font)
         {
