@@ -5,5 +5,5 @@ set -e
 cd "$(dirname "$0")/.."
 bash scripts/servicos.sh
 dotnet build tests/JallaNix.Tests.csproj -nologo -v q
-xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
+xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
     tests/bin/Debug/net48/JallaNix.Tests.dll -noshadow -parallel none
