@@ -120,7 +120,6 @@ namespace iTextSharp.text.pdf
     public class PdfPTable : IElement
     {
         const double Padding = 2;
-        const int TOP_BORDER = Rectangle.TOP_BORDER, BOTTOM_BORDER = Rectangle.BOTTOM_BORDER, LEFT_BORDER = Rectangle.LEFT_BORDER, RIGHT_BORDER = Rectangle.RIGHT_BORDER;
         readonly float[] relativeWidths;
         readonly List<PdfPCell> cells = new List<PdfPCell>();
 
@@ -147,6 +146,12 @@ namespace iTextSharp.text.pdf
             double largura = larguraDisponivel * WidthPercentage / 100;
             double x0 = document.MargemEsquerda + (larguraDisponivel - largura) / 2;
             int colunas = relativeWidths.Length;
+            double[] largurasCelula = new double[colunas];
+            for (int c = 0; c < colunas; c++)
+            {
+                largurasCelula[c] = largura * relativeWidths[c] / total;
+            }
+            XPen pen = new XPen(XColors.Black, 0.5);
             for (int inicio = 0; inicio + colunas <= cells.Count; inicio += colunas)
             {
                 List<List<Tuple<string, Font, double>>>[] linhas = new List<List<Tuple<string, Font, double>>>[colunas];
@@ -154,9 +159,7 @@ namespace iTextSharp.text.pdf
                 double altura = 0;
                 for (int c = 0; c < colunas; c++)
                 {
-                    double larguraCelula = largura * relativeWidths[c] / total - 2 * Padding;
-                    linhas[c] = cells[inicio + c].Phrase.Linhas(larguraCelula, out leadings[c]);
-                    leadings[c] /= 1.5;
+                    linhas[c] = cells[inicio + c].Phrase.Linhas(largurasCelula[c] - 2 * Padding, 1, out leadings[c]);
                     altura = Math.Max(altura, linhas[c].Count * leadings[c] + 2 * Padding);
                 }
                 document.QuebraSeNecessario(altura);
@@ -165,7 +168,7 @@ namespace iTextSharp.text.pdf
                 for (int c = 0; c < colunas; c++)
                 {
                     PdfPCell cell = cells[inicio + c];
-                    double larguraCelula = largura * relativeWidths[c] / total;
+                    double larguraCelula = largurasCelula[c];
                     double y = document.Y + Padding;
                     foreach (List<Tuple<string, Font, double>> linha in linhas[c])
                     {
@@ -174,12 +177,11 @@ namespace iTextSharp.text.pdf
                         Documento.DesenhaLinha(g, linha, x + Padding + desvio, y + leadings[c] * 0.8);
                         y += leadings[c];
                     }
-                    XPen pen = new XPen(XColors.Black, 0.5);
                     double topo = document.Y, fundo = document.Y + altura;
-                    if ((cell.Border & TOP_BORDER) != 0) g.DrawLine(pen, x, topo, x + larguraCelula, topo);
-                    if ((cell.Border & BOTTOM_BORDER) != 0) g.DrawLine(pen, x, fundo, x + larguraCelula, fundo);
-                    if ((cell.Border & LEFT_BORDER) != 0) g.DrawLine(pen, x, topo, x, fundo);
-                    if ((cell.Border & RIGHT_BORDER) != 0) g.DrawLine(pen, x + larguraCelula, topo, x + larguraCelula, fundo);
+                    if ((cell.Border & Rectangle.TOP_BORDER) != 0) g.DrawLine(pen, x, topo, x + larguraCelula, topo);
+                    if ((cell.Border & Rectangle.BOTTOM_BORDER) != 0) g.DrawLine(pen, x, fundo, x + larguraCelula, fundo);
+                    if ((cell.Border & Rectangle.LEFT_BORDER) != 0) g.DrawLine(pen, x, topo, x, fundo);
+                    if ((cell.Border & Rectangle.RIGHT_BORDER) != 0) g.DrawLine(pen, x + larguraCelula, topo, x + larguraCelula, fundo);
                     x += larguraCelula;
                 }
                 document.Y += altura;

@@ -86,8 +86,9 @@ namespace iTextSharp.text
         {
         }
 
-        // Lines of (text, font, x offset) that fit in width; "\n" breaks a line.
-        internal List<List<Tuple<string, Font, double>>> Linhas(double width, out double leading)
+        // Lines of (text, font, x offset) that fit in width; "\n" breaks a line. The leading is
+        // the largest font size times fatorLeading (1.5 for paragraphs, 1 in table cells, as in iText).
+        internal List<List<Tuple<string, Font, double>>> Linhas(double width, double fatorLeading, out double leading)
         {
             List<List<Tuple<string, Font, double>>> linhas = new List<List<Tuple<string, Font, double>>>();
             List<Tuple<string, Font, double>> linha = new List<Tuple<string, Font, double>>();
@@ -96,7 +97,7 @@ namespace iTextSharp.text
             leading = 0;
             foreach (KeyValuePair<string, Font> pedaco in Pedacos)
             {
-                leading = Math.Max(leading, pedaco.Value.Size * 1.5);
+                leading = Math.Max(leading, pedaco.Value.Size * fatorLeading);
                 string[] partes = pedaco.Key.Split('\n');
                 for (int i = 0; i < partes.Length; i++)
                 {
@@ -237,7 +238,7 @@ namespace iTextSharp.text
                 return true;
             }
             double leading;
-            foreach (List<Tuple<string, Font, double>> linha in ((Phrase)element).Linhas(largura, out leading))
+            foreach (List<Tuple<string, Font, double>> linha in ((Phrase)element).Linhas(largura, 1.5, out leading))
             {
                 QuebraSeNecessario(leading);
                 Documento.DesenhaLinha(Graphics, linha, MargemEsquerda, Y + leading * 0.8);
