@@ -14,7 +14,7 @@ namespace JallaNix
         public frmMain()
         {
             Text = "JallaNix SRSync";
-            ClientSize = new Size(520, 180);
+            ClientSize = new Size(550, 180);
             foreach (SRSyncProcess.Process p in Enum.GetValues(typeof(SRSyncProcess.Process)))
             {
                 SRSyncProcess.Process processo = p;
@@ -31,7 +31,7 @@ namespace JallaNix
                 Controls.AddRange(new Control[] { intervalo, iniciar, parar, ultima });
                 ultimasExecucoes.Add(p, ultima);
             }
-            chkTodos.Location = new Point(450, 12 + 32 + 2);
+            chkTodos.Location = new Point(480, 12 + 32 + 2);
             Controls.Add(chkTodos);
 
             process.P1 += (s, ca) => mostraExecucao(SRSyncProcess.Process.P1, ca);
