@@ -25,6 +25,7 @@ namespace JallaNix.Tests
                 ((Button)janela.Controls["btnPararP1"]).PerformClick();
                 DateTime ultimaExecucao;
                 Assert.True(DateTime.TryParse(ultima.Text, out ultimaExecucao));
+                Assert.True(janela.Controls["chkTodos"].Left > ultima.Right, "a última execução tapa a caixa todos");
                 janela.Close();
             }
         }
