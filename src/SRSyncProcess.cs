@@ -108,7 +108,7 @@ namespace JallaNix
                 {
                     case Process.P1:
                         this.keepProcessP1 = true;
-                        timeoutP1 = timeout * 1000;
+                        if (timeout > 0) timeoutP1 = timeout * 1000;
                         t1 = new System.Threading.Thread(new ThreadStart(this.ProcessP1));
                         t1.Start();
                         runningProcesses.Add(Process.P1, t1);
@@ -117,7 +117,7 @@ namespace JallaNix
 
                     case Process.P2:
                         this.keepProcessP2 = true;
-                        timeoutP2 = timeout * 1000 * 60 * 60;
+                        if (timeout > 0) timeoutP2 = timeout * 1000 * 60 * 60;
                         t2 = new System.Threading.Thread(new ThreadStart(this.ProcessP2));
                         t2.Start();
                         runningProcesses.Add(Process.P2, t2);
@@ -126,7 +126,7 @@ namespace JallaNix
 
                     case Process.P3:
                         this.keepProcessP3 = true;
-                        timeoutP3 = timeout * 1000;
+                        if (timeout > 0) timeoutP3 = timeout * 1000;
                         t3 = new System.Threading.Thread(new ThreadStart(this.ProcessP3));
                         t3.Start();
                         runningProcesses.Add(Process.P3, t3);
@@ -135,7 +135,7 @@ namespace JallaNix
 
                     case Process.P4:
                         this.keepProcessP4 = true;
-                        timeoutP4 = timeout * 1000;
+                        if (timeout > 0) timeoutP4 = timeout * 1000;
                         t4 = new System.Threading.Thread(new ThreadStart(this.ProcessP4));
                         t4.Start();
                         runningProcesses.Add(Process.P4, t4);
@@ -144,7 +144,7 @@ namespace JallaNix
 
                     case Process.P5:
                         this.keepProcessP5 = true;
-                        timeoutP5 = timeout * 1000 * 60 * 60;
+                        if (timeout > 0) timeoutP5 = timeout * 1000 * 60 * 60;
                         t5 = new System.Threading.Thread(new ThreadStart(this.ProcessP5));
                         t5.Start();
                         runningProcesses.Add(Process.P5, t5);
@@ -154,6 +154,7 @@ namespace JallaNix
                 }
 
             }
+            timeout = 0;
 
             return retorno;
         }
@@ -168,6 +169,7 @@ namespace JallaNix
                 {
                     case Process.P1:
                         keepProcessP1 = false;
+                        lock (runningProcesses[Process.P1]) Monitor.Pulse(runningProcesses[Process.P1]);
                         runningProcesses[Process.P1].Join(5000);
                         retorno = true;
                         runningProcesses.Remove(Process.P1);
@@ -175,6 +177,7 @@ namespace JallaNix
 
                     case Process.P2:
                         keepProcessP2 = false;
+                        lock (runningProcesses[Process.P2]) Monitor.Pulse(runningProcesses[Process.P2]);
                         runningProcesses[Process.P2].Join(5000);
                         retorno = true;
                         runningProcesses.Remove(Process.P2);
@@ -182,6 +185,7 @@ namespace JallaNix
 
                     case Process.P3:
                         keepProcessP3 = false;
+                        lock (runningProcesses[Process.P3]) Monitor.Pulse(runningProcesses[Process.P3]);
                         runningProcesses[Process.P3].Join(5000);
                         retorno = true;
                         runningProcesses.Remove(Process.P3);
@@ -189,6 +193,7 @@ namespace JallaNix
 
                     case Process.P4:
                         keepProcessP4 = false;
+                        lock (runningProcesses[Process.P4]) Monitor.Pulse(runningProcesses[Process.P4]);
                         runningProcesses[Process.P4].Join(5000);
                         retorno = true;
                         runningProcesses.Remove(Process.P4);
@@ -196,6 +201,7 @@ namespace JallaNix
 
                     case Process.P5:
                         keepProcessP5 = false;
+                        lock (runningProcesses[Process.P5]) Monitor.Pulse(runningProcesses[Process.P5]);
                         runningProcesses[Process.P5].Join(5000);
                         retorno = true;
                         runningProcesses.Remove(Process.P5);
@@ -213,8 +219,8 @@ namespace JallaNix
             while (keepProcessP1)
             {
                 process.run();
-                this.P1(this, new CustomEventArgs(DateTime.Now.ToString()));
-                Thread.Sleep(timeoutP1);
+                this.P1?.Invoke(this, new CustomEventArgs(DateTime.Now.ToString()));
+                lock (Thread.CurrentThread) if (keepProcessP1) Monitor.Wait(Thread.CurrentThread, timeoutP1);
             }
         }
 
@@ -225,8 +231,8 @@ namespace JallaNix
             while (keepProcessP2)
             {
                 process.run(filtroTodos);
-                this.P2(this, new CustomEventArgs(DateTime.Now.ToString()));
-                Thread.Sleep(timeoutP2);
+                this.P2?.Invoke(this, new CustomEventArgs(DateTime.Now.ToString()));
+                lock (Thread.CurrentThread) if (keepProcessP2) Monitor.Wait(Thread.CurrentThread, timeoutP2);
             }
         }
 
@@ -236,8 +242,8 @@ namespace JallaNix
             while (keepProcessP3)
             {
                 process.run();
-                this.P3(this, new CustomEventArgs(DateTime.Now.ToString()));
-                Thread.Sleep(timeoutP3);
+                this.P3?.Invoke(this, new CustomEventArgs(DateTime.Now.ToString()));
+                lock (Thread.CurrentThread) if (keepProcessP3) Monitor.Wait(Thread.CurrentThread, timeoutP3);
             }
         }
 
@@ -247,8 +253,8 @@ namespace JallaNix
             while (keepProcessP4)
             {
                 process.run();
-                this.P4(this, new CustomEventArgs(DateTime.Now.ToString()));
-                Thread.Sleep(timeoutP4);
+                this.P4?.Invoke(this, new CustomEventArgs(DateTime.Now.ToString()));
+                lock (Thread.CurrentThread) if (keepProcessP4) Monitor.Wait(Thread.CurrentThread, timeoutP4);
             }
         }
 
@@ -258,8 +264,8 @@ namespace JallaNix
             while (keepProcessP5)
             {
                 process.run();
-                this.P5(this, new CustomEventArgs(DateTime.Now.ToString()));
-                Thread.Sleep(timeoutP5);
+                this.P5?.Invoke(this, new CustomEventArgs(DateTime.Now.ToString()));
+                lock (Thread.CurrentThread) if (keepProcessP5) Monitor.Wait(Thread.CurrentThread, timeoutP5);
             }
         }
 
@@ -279,6 +285,7 @@ namespace JallaNix
                 }
                
             }
+            runningProcesses.Clear();
         }
 
     }
