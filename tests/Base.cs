@@ -71,6 +71,14 @@ namespace JallaNix.Tests
             }
         }
 
+        // Connections of the program's user that stay open on the server once the pools close their idle ones.
+        protected static int Ligacoes()
+        {
+            MySqlConnection.ClearAllPools();
+            System.Threading.Thread.Sleep(200);
+            return int.Parse(Valor("select count(*) from information_schema.processlist where user = 'jallanix'"));
+        }
+
         // Messages received by the SMTP server, with their base64 parts and encoded headers decoded.
         protected static List<string> Emails()
         {

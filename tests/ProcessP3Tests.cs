@@ -39,6 +39,14 @@ namespace JallaNix.Tests
         }
 
         [Fact]
+        public void SemTemperaturaNenhumaLigacaoFicaAberta()
+        {
+            int ligacoes = Ligacoes();
+            new ProcessP3().run();
+            Assert.Equal(ligacoes, Ligacoes());
+        }
+
+        [Fact]
         public void LuzAcimaDe20AcrescentaUmAlertaUmaVez()
         {
             ExecutaLaundry("insert into gcm_temperatura (t, h, l) values (15, 50, 30)");

@@ -12,7 +12,7 @@ namespace JallaNix.Processes
 {
     public class ProcessP3 : Process
     {
-        public static bool lastEstadoRouter;
+        public static bool? lastEstadoRouter;
 
         public void run()
         {
@@ -85,35 +85,37 @@ namespace JallaNix.Processes
                         lstAlertasLuz.Add(a);
                         try
                         {
-                            MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS);
-                            connection.Open();
-
-                           string SQL1 = "SELECT count(*) as valor FROM gcm_alertas WHERE reasonID = @reasonID and ack = 0";
-                            string SQL2 = "insert into gcm_alertas_stat (reasonID) values (@reasonID)";
-                            string SQL3 = "insert into gcm_alertas (reasonID) values (@reasonID)";
-
-                            MySqlCommand Command = new MySqlCommand(SQL1, connection);
-                            Command.Parameters.AddWithValue("@reasonID", 6);
-                            MySqlDataReader dr = Command.ExecuteReader();
-
-                            int Existe = 0;
-                            if (dr.Read())
+                            using (MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS))
                             {
-                                Existe = dr.GetInt32(0);
-                            }
-                            dr.Close();
+                                connection.Open();
 
-                            if(Existe == 0) 
-                            {
-                                Command = new MySqlCommand(SQL2, connection);
-                                Command.Parameters.AddWithValue("@reasonID", 6);
-                                Command.ExecuteNonQuery(); 
-                                Command = new MySqlCommand(SQL3, connection);
-                                Command.Parameters.AddWithValue("@reasonID", 6);
-                                Command.ExecuteNonQuery(); 
-                            }
+                               string SQL1 = "SELECT count(*) as valor FROM gcm_alertas WHERE reasonID = @reasonID and ack = 0";
+                                string SQL2 = "insert into gcm_alertas_stat (reasonID) values (@reasonID)";
+                                string SQL3 = "insert into gcm_alertas (reasonID) values (@reasonID)";
 
-                            connection.Close();
+                                MySqlCommand Command = new MySqlCommand(SQL1, connection);
+                                Command.Parameters.AddWithValue("@reasonID", 6);
+                                MySqlDataReader dr = Command.ExecuteReader();
+
+                                int Existe = 0;
+                                if (dr.Read())
+                                {
+                                    Existe = dr.GetInt32(0);
+                                }
+                                dr.Close();
+
+                                if(Existe == 0) 
+                                {
+                                    Command = new MySqlCommand(SQL2, connection);
+                                    Command.Parameters.AddWithValue("@reasonID", 6);
+                                    Command.ExecuteNonQuery(); 
+                                    Command = new MySqlCommand(SQL3, connection);
+                                    Command.Parameters.AddWithValue("@reasonID", 6);
+                                    Command.ExecuteNonQuery(); 
+                                }
+
+                                connection.Close();
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -123,39 +125,41 @@ namespace JallaNix.Processes
                 // retirar router de pausa
                 try
                 {
-                    MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS);
-                    connection.Open();
+                    using (MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS))
+                    {
+                        connection.Open();
 
-                    string SQL1 = "SELECT count(*) as valor FROM gcm_alertas_stat WHERE reasonID = 1 and dthora between @dt1 and @dt2";
+                        string SQL1 = "SELECT count(*) as valor FROM gcm_alertas_stat WHERE reasonID = 1 and dthora between @dt1 and @dt2";
                     
                     
-                    MySqlCommand Command = new MySqlCommand(SQL1, connection);
-                    DateTime dtFim = DateTime.Now;
-                    DateTime dtInic = DateTime.Now.Subtract(new TimeSpan(0, 15, 0));
+                        MySqlCommand Command = new MySqlCommand(SQL1, connection);
+                        DateTime dtFim = DateTime.Now;
+                        DateTime dtInic = DateTime.Now.Subtract(new TimeSpan(0, 15, 0));
 
-                    Command.Parameters.AddWithValue("@dt1", dtInic);
-                    Command.Parameters.AddWithValue("@dt2", dtFim);
-                    MySqlDataReader dr = Command.ExecuteReader();
+                        Command.Parameters.AddWithValue("@dt1", dtInic);
+                        Command.Parameters.AddWithValue("@dt2", dtFim);
+                        MySqlDataReader dr = Command.ExecuteReader();
 
-                    int Existe = 0;
-                    if (dr.Read())
-                    {
-                        Existe = dr.GetInt32(0);
+                        int Existe = 0;
+                        if (dr.Read())
+                        {
+                            Existe = dr.GetInt32(0);
+                        }
+                        dr.Close();
+
+                        if (Existe == 0)
+                        {
+                            enablePinNet(false);
+                            lastEstadoRouter = false;
+                        }
+                        else
+                        {
+                            enablePinNet(true);
+                            lastEstadoRouter = true;
+                        }
+
+                        connection.Close();
                     }
-                    dr.Close();
-
-                    if (Existe == 0)
-                    {
-                        enablePinNet(false);
-                        lastEstadoRouter = false;
-                    }
-                    else
-                    {
-                        enablePinNet(true);
-                        lastEstadoRouter = true;
-                    }
-
-                    connection.Close();
 
                 }
                 catch (Exception ex)
@@ -198,16 +202,22 @@ namespace JallaNix.Processes
                 data.Add("s2", "0");
             }
 
-            string retval = SendHTTPRequest(data, method, url, out httpStatusCode);
+            try
+            {
+                string retval = SendHTTPRequest(data, method, url, out httpStatusCode);
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         private void enablePinNet(bool ativar)
         {
-            if (ativar && lastEstadoRouter)
+            if (ativar && lastEstadoRouter == true)
             {
                 return;
             }
-            else if (!ativar && !lastEstadoRouter)
+            else if (!ativar && lastEstadoRouter == false)
             {
                 return;
             }
@@ -256,14 +266,16 @@ namespace JallaNix.Processes
                         {
                             try
                             {
-                                MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS);
-                                connection.Open();
+                                using (MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS))
+                                {
+                                    connection.Open();
 
-                                string SQL = "delete from gcm_alertas where reasonID = 1 and ack = 0";
-                                MySqlCommand Command = new MySqlCommand(SQL, connection);
-                                Command.ExecuteNonQuery();
+                                    string SQL = "delete from gcm_alertas where reasonID = 1 and ack = 0";
+                                    MySqlCommand Command = new MySqlCommand(SQL, connection);
+                                    Command.ExecuteNonQuery();
 
-                                connection.Close();
+                                    connection.Close();
+                                }
 
                             }
                             catch (Exception ex)
@@ -282,15 +294,17 @@ namespace JallaNix.Processes
                 dtMinAlerta = dtMinAlerta.AddMinutes(30);
                 try
                 {
-                    MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS);
-                    connection.Open();
+                    using (MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS))
+                    {
+                        connection.Open();
 
-                    string SQL = "update delay set data = @dt where ID = 1";
-                    MySqlCommand Command = new MySqlCommand(SQL, connection);
-                    Command.Parameters.AddWithValue("@dt", dtMinAlerta);
-                    Command.ExecuteNonQuery();
+                        string SQL = "update delay set data = @dt where ID = 1";
+                        MySqlCommand Command = new MySqlCommand(SQL, connection);
+                        Command.Parameters.AddWithValue("@dt", dtMinAlerta);
+                        Command.ExecuteNonQuery();
 
-                    connection.Close();
+                        connection.Close();
+                    }
 
                 }
                 catch (Exception ex)
@@ -305,38 +319,40 @@ namespace JallaNix.Processes
             try
             {
 
-                MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS);
-                connection.Open();
+                using (MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS))
+                {
+                    connection.Open();
 
                 
-                string SQL = "select t, h, l from gcm_temperatura where ack = 0 and t < 9999 order by hour desc LIMIT 1";
-                MySqlCommand Command = new MySqlCommand(SQL, connection);
-                MySqlDataReader dr = Command.ExecuteReader();
+                    string SQL = "select t, h, l from gcm_temperatura where ack = 0 and t < 9999 order by hour desc LIMIT 1";
+                    MySqlCommand Command = new MySqlCommand(SQL, connection);
+                    MySqlDataReader dr = Command.ExecuteReader();
 
-                if (dr.Read())
-                {
-                    dataTemp = new Temperatura();
-                    dataTemp.temperatura = dr.GetInt32(0);
-                    dataTemp.humidade = dr.GetInt32(1);
-                    dataTemp.luminosidade = dr.GetInt32(2);
+                    if (dr.Read())
+                    {
+                        dataTemp = new Temperatura();
+                        dataTemp.temperatura = dr.GetInt32(0);
+                        dataTemp.humidade = dr.GetInt32(1);
+                        dataTemp.luminosidade = dr.GetInt32(2);
+                    }
+                    dr.Close();
+
+                    SQL = "select t1, t2, h1, h2 from gcm_treshold LIMIT 1";
+                    Command = new MySqlCommand(SQL, connection);
+                    dr = Command.ExecuteReader();
+
+                    if (dataTemp != null && dr.Read())
+                    {
+                        dataTemp.T1 = dr.GetInt32(0);
+                        dataTemp.T2 = dr.GetInt32(1);
+                        dataTemp.H1 = dr.GetInt32(2);
+                        dataTemp.H2 = dr.GetInt32(3);                        
+                    }
+
+                    dr.Close();
+
+                    connection.Close();                
                 }
-                dr.Close();
-
-                SQL = "select t1, t2, h1, h2 from gcm_treshold LIMIT 1";
-                Command = new MySqlCommand(SQL, connection);
-                dr = Command.ExecuteReader();
-
-                if (dr.Read())
-                {
-                    dataTemp.T1 = dr.GetInt32(0);
-                    dataTemp.T2 = dr.GetInt32(1);
-                    dataTemp.H1 = dr.GetInt32(2);
-                    dataTemp.H2 = dr.GetInt32(3);                        
-                }
-
-                dr.Close();
-
-                connection.Close();                
 
             }
             catch (Exception ex)
@@ -352,23 +368,25 @@ namespace JallaNix.Processes
             try
             {
 
-                MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS);
-                connection.Open();
-
-
-                string SQL = "select reasonID, dthora from gcm_alertas where ack = 0 order by dthora asc";
-                MySqlCommand Command = new MySqlCommand(SQL, connection);
-                MySqlDataReader dr = Command.ExecuteReader();
-
-                while (dr.Read())
+                using (MySqlConnection connection = new MySqlConnection(LocationManager.ConnectionStringLaundryOS))
                 {
-                    Alertas a = new Alertas();
-                    a.ReasonID = dr.GetInt32(0);
-                    a.DataHora = dr.GetDateTime(1);
-                    lstAlertas.Add(a);
-                }
+                    connection.Open();
+
+
+                    string SQL = "select reasonID, dthora from gcm_alertas where ack = 0 order by dthora asc";
+                    MySqlCommand Command = new MySqlCommand(SQL, connection);
+                    MySqlDataReader dr = Command.ExecuteReader();
+
+                    while (dr.Read())
+                    {
+                        Alertas a = new Alertas();
+                        a.ReasonID = dr.GetInt32(0);
+                        a.DataHora = dr.GetDateTime(1);
+                        lstAlertas.Add(a);
+                    }
                 
-                connection.Close();
+                    connection.Close();
+                }
 
             }
             catch (Exception ex)
@@ -385,7 +403,7 @@ namespace JallaNix.Processes
 
             foreach (string key in data)
             {
-                sb.Append(key + "=" + data[key] + "&");
+                sb.Append(key + "=" + Uri.EscapeDataString(data[key]) + "&");
             }            
 
 
