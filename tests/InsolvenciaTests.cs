@@ -49,6 +49,7 @@ namespace JallaNix.Tests
             Pagador("401", "Rui Solvente", "444444444", "Sara Falida", "555555555");
             Pagador("402", "Bruno Falido", "666666666");
             Pagador("403", "Tiago Limpo", "777777777");
+            int ligacoes = Ligacoes();
             Anuncios(@"[
                 {""data"": ""2020-01-01"", ""sistema"": ""True"", ""pessoas"": [{""papel"": ""Insolvente"", ""nome"": ""Sara Falida"", ""nif"": ""555555555""}]},
                 {""data"": ""HOJE"", ""sistema"": ""False"", ""pessoas"": [{""papel"": ""Insolvente"", ""nome"": ""Bruno Falido"", ""nif"": ""666666666""}, {""papel"": ""Credor"", ""nome"": ""Tiago Limpo"", ""nif"": ""777777777""}]}]");
@@ -60,6 +61,18 @@ namespace JallaNix.Tests
             Assert.Contains(emails, e => e.Contains("Bruno Falido-666666666"));
             Assert.Contains(emails, e => e.Contains("Sara Falida-555555555"));
             Assert.DoesNotContain(emails, e => e.Contains("Rui Solvente") || e.Contains("Tiago Limpo"));
+            Assert.Equal(ligacoes, Ligacoes());
+        }
+
+        [Fact]
+        public void PesquisaEmFalhaNaoDaOPagadorPorLimpo()
+        {
+            Pagador("501", "Joao Falido", "111111111");
+            Anuncios("[{");
+            var pagadores = new PendingController { ConnectionString = ConnectionString }.retrievePagadores();
+
+            Assert.ThrowsAny<Exception>(() => new Utils.InsolvenciaCitius().verificaLista(pagadores, true, false));
+            Assert.ThrowsAny<Exception>(() => new Utils.InsolvenciaCitius().verifica(pagadores));
         }
     }
 }

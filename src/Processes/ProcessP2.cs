@@ -48,7 +48,7 @@ namespace JallaNix.Processes
                             sbRetorno.Append("</td><td>");
                             sbRetorno.Append(WebUtility.HtmlEncode(item.Name));                           
                             sbRetorno.Append("</td><td>");
-                            string NIF = (item.NIF != null && item.NIF.Length > 1 && item.NIF != item.Pagador.PagadorNIF) ? "<font color='red'>" + WebUtility.HtmlEncode(item.NIF) + "</font>" : WebUtility.HtmlEncode(item.Pagador.PagadorNIF);
+                            string NIF = (item.NIF != null && item.NIF.Length > 1 && item.NIF != item.Pagador?.PagadorNIF) ? "<font color='red'>" + WebUtility.HtmlEncode(item.NIF) + "</font>" : WebUtility.HtmlEncode(item.Pagador?.PagadorNIF);
                             sbRetorno.Append(NIF);
                             sbRetorno.Append("</td><td>");
 
@@ -76,7 +76,7 @@ namespace JallaNix.Processes
                             sbRetorno.Append("</td><td>");
                             sbRetorno.Append(WebUtility.HtmlEncode(item.Name));                         
                             sbRetorno.Append("</td><td>");
-                            string NIF = (item.NIF != null && item.NIF.Length > 1 && item.NIF != item.Pagador.PagadorNIF) ? "<font color='red'>" + WebUtility.HtmlEncode(item.NIF) + "</font>" : WebUtility.HtmlEncode(item.Pagador.PagadorNIF);
+                            string NIF = (item.NIF != null && item.NIF.Length > 1 && item.NIF != item.Pagador?.PagadorNIF) ? "<font color='red'>" + WebUtility.HtmlEncode(item.NIF) + "</font>" : WebUtility.HtmlEncode(item.Pagador?.PagadorNIF);
                             sbRetorno.Append(NIF);
                             sbRetorno.Append("</td><td>");
                             if (item.Pagador != null)
@@ -102,7 +102,7 @@ namespace JallaNix.Processes
                             sbRetorno.Append("</td><td>");
                             sbRetorno.Append(WebUtility.HtmlEncode(item.Name));                           
                             sbRetorno.Append("</td><td>");
-                            string NIF = (item.NIF != null && item.NIF.Length > 1 && item.NIF != item.Pagador.PagadorNIF) ? "<font color='red'>" + WebUtility.HtmlEncode(item.NIF) + "</font>" : WebUtility.HtmlEncode(item.Pagador.PagadorNIF);
+                            string NIF = (item.NIF != null && item.NIF.Length > 1 && item.NIF != item.Pagador?.PagadorNIF) ? "<font color='red'>" + WebUtility.HtmlEncode(item.NIF) + "</font>" : WebUtility.HtmlEncode(item.Pagador?.PagadorNIF);
                             sbRetorno.Append(NIF);
                             sbRetorno.Append("</td><td>");
                             if (item.Pagador != null)

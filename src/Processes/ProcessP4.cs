@@ -1,3 +1,5 @@
+using System;
+
 namespace JallaNix.Processes
 {
     public class ProcessP4 : Process
@@ -6,7 +8,14 @@ namespace JallaNix.Processes
         {
             PendingController pController = new PendingController();
             pController.ConnectionString = this.LocationManager.ConnectionString;
-            new Utils.InsolvenciaCitius().verifica(pController.retrievePagadores());
+            try
+            {
+                new Utils.InsolvenciaCitius().verifica(pController.retrievePagadores());
+            }
+            catch (Exception e)
+            {
+                System.Windows.Forms.MessageBox.Show(e.Message);
+            }
         }
     }
 }

@@ -40,6 +40,7 @@ namespace JallaNix.Utils
                         foreach (HtmlAgilityPack.HtmlNode node in divs)
                         {
                             HtmlAgilityPack.HtmlNodeCollection spans = node.SelectNodes("span/span");
+                            if (spans == null) continue;
 
                             foreach (HtmlAgilityPack.HtmlNode node2 in spans)
                             {
@@ -57,12 +58,13 @@ namespace JallaNix.Utils
                                         Regex rgx = new Regex(@"\s\s+", RegexOptions.Compiled);
                                         string sem_nbsp = rgx.Replace(node2.InnerText.Replace("&nbsp;", "").Replace("\r\n",""), " ");
 
-                                        insolvente.Name = sem_nbsp.Substring(sem_nbsp.IndexOf(":") + 1, sem_nbsp.IndexOf("NIF/NIPC") - (sem_nbsp.IndexOf(":") + 1)).Trim();
+                                        int posNIF = sem_nbsp.IndexOf("NIF/NIPC") < 0 ? sem_nbsp.Length : sem_nbsp.IndexOf("NIF/NIPC");
+                                        insolvente.Name = sem_nbsp.Substring(sem_nbsp.IndexOf(":") + 1, posNIF - (sem_nbsp.IndexOf(":") + 1)).Trim();
 
                                         try
                                         {
 
-                                            insolvente.NIF = sem_nbsp.Substring(sem_nbsp.IndexOf("NIF/NIPC") + 9, sem_nbsp.Length - (sem_nbsp.IndexOf("NIF/NIPC") + 9)).Trim();
+                                            insolvente.NIF = sem_nbsp.Substring(posNIF + 9, sem_nbsp.Length - (posNIF + 9)).Trim();
                                         }catch(Exception e)
                                         {
                                             insolvente.NIF = "ERRO 01";
@@ -97,6 +99,7 @@ namespace JallaNix.Utils
                 }
                 catch (Exception e)
                 {
+                    throw new Exception(p.PagadorNome + ": " + e.Message, e);
                 }
             }
             return lst;
@@ -192,7 +195,7 @@ namespace JallaNix.Utils
                 return "TRUE".Equals(resp);
             }catch(Exception e)
             {
-                return false;
+                throw new Exception(nome + ": " + e.Message, e);
             }
         }
 
@@ -202,7 +205,7 @@ namespace JallaNix.Utils
             StringBuilder sb = new StringBuilder();
             foreach (String key in data)
             {
-                sb.Append(key + "=" + data[key] + "&");
+                sb.Append(key + "=" + Uri.EscapeDataString(data[key]) + "&");
             }
             if (method == "GET" && data.Count > 0)
             {
@@ -271,72 +274,74 @@ namespace JallaNix.Utils
         {
             List<Insolvente> lst2 = new List<Insolvente>();
             string con = ConfigurationManager.AppSettings["connectionString"];
-            MySqlConnection dbconn = new MySqlConnection(con);
-            dbconn.Open();
-            foreach (Insolvente i in lst)
+            using (MySqlConnection dbconn = new MySqlConnection(con))
             {
-                bool add = false;
-                bool porNome = false;
-                bool porNIF = false;
-                StringBuilder sb = new StringBuilder();
-                sb.Append("SELECT ");
-                sb.Append("`pagador`.codpagador, ");
-                sb.Append("`pagador`.nome, ");
-                sb.Append("`pagador`.ncontribuinte, ");
-                sb.Append("`pagador`.obs, ");
-                sb.Append("`pagador`.conjuge, ");
-                sb.Append("`pagador`.ncontribuinteconjuge, ");
-                sb.Append("`pagador`.morada ");
-                sb.Append("from pagador ");
-                sb.Append("where obs not like ('%|Excluir|%') and (");
-
-                if (i.Name.Trim().Length>0)
+                dbconn.Open();
+                foreach (Insolvente i in lst)
                 {
-                    sb.Append(" `pagador`.nome like (@nome) or conjuge like (@nome) ");
+                    bool add = false;
+                    bool porNome = false;
+                    bool porNIF = false;
+                    StringBuilder sb = new StringBuilder();
+                    sb.Append("SELECT ");
+                    sb.Append("`pagador`.codpagador, ");
+                    sb.Append("`pagador`.nome, ");
+                    sb.Append("`pagador`.ncontribuinte, ");
+                    sb.Append("`pagador`.obs, ");
+                    sb.Append("`pagador`.conjuge, ");
+                    sb.Append("`pagador`.ncontribuinteconjuge, ");
+                    sb.Append("`pagador`.morada ");
+                    sb.Append("from pagador ");
+                    sb.Append("where obs not like ('%|Excluir|%') and (");
+
+                    if (i.Name.Trim().Length>0)
+                    {
+                        sb.Append(" `pagador`.nome like (@nome) or conjuge like (@nome) ");
+                        if (i.NIF.Trim().Length > 0)
+                        {
+                            sb.Append(" or ");
+                        }
+                        else
+                        {
+                            sb.Append(")");
+                        }
+                        porNome = true;
+                        add = true;
+
+                    }
                     if (i.NIF.Trim().Length > 0)
                     {
-                        sb.Append(" or ");
+                        sb.Append(" ncontribuinte = @nif ");
+                        sb.Append(" or ncontribuinteconjuge = @nif) ");
+                        porNIF = true;
+                        add = true;
                     }
-                    else
-                    {
-                        sb.Append(")");
-                    }
-                    porNome = true;
-                    add = true;
-
-                }
-                if (i.NIF.Trim().Length > 0)
-                {
-                    sb.Append(" ncontribuinte = @nif ");
-                    sb.Append(" or ncontribuinteconjuge = @nif) ");
-                    porNIF = true;
-                    add = true;
-                }
                 
                 
-                if (add)
-                {
-                    MySqlCommand myCommand = new MySqlCommand(sb.ToString(), dbconn);
-                    if (porNome)
+                    if (add)
                     {
-                        myCommand.Parameters.AddWithValue("@nome", "%" + i.Name + "%");
-                    }
-                    if (porNIF)
-                    {
-                        myCommand.Parameters.AddWithValue("@nif", i.NIF);
-                    }
-                    MySqlDataReader myReader = myCommand.ExecuteReader();
+                        MySqlCommand myCommand = new MySqlCommand(sb.ToString(), dbconn);
+                        if (porNome)
+                        {
+                            myCommand.Parameters.AddWithValue("@nome", "%" + i.Name + "%");
+                        }
+                        if (porNIF)
+                        {
+                            myCommand.Parameters.AddWithValue("@nif", i.NIF);
+                        }
+                        MySqlDataReader myReader = myCommand.ExecuteReader();
 
 
 
-                    if (myReader.Read())
-                    {
-                        lst2.Add(i);
+                        if (myReader.Read())
+                        {
+                            lst2.Add(i);
+                        }
+                        myReader.Close();
                     }
-                    myReader.Close();
                 }
+                dbconn.Close();
             }
-            dbconn.Close();
             return lst2;
         }
     }
