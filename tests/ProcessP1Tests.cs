@@ -103,6 +103,20 @@ namespace JallaNix.Tests
         }
 
         [Fact]
+        public void ModeloSemDebitosNaoDeixaMarcasNaCarta()
+        {
+            Executa("update modelo set template = '<p>@nome@</p><p>@se-debito@</p><p>@transf@</p>'");
+            Pagador("101", "Ana Sousa", "");
+            Linha(1, "101", "enviocarta");
+
+            new ProcessP1().run();
+
+            string carta = TextoPdf(Ficheiros("_carta.pdf").Single());
+            Assert.Contains("Ana Sousa", carta);
+            Assert.DoesNotContain("@", carta);
+        }
+
+        [Fact]
         public void AuseGeraCartasAvisosDeRecepcaoEGuiaDeRegistoColectivo()
         {
             Executa("update pendentes set tipooperacao = 'AUSE'");
@@ -151,7 +165,9 @@ namespace JallaNix.Tests
         {
             Pagador("101", "Ana Sousa", "");
             Linha(1, "101", "envioemail");
+            int ligacoes = Ligacoes();
             new ProcessP1().run();
+            Assert.Equal(ligacoes, Ligacoes());
             Assert.Equal("E", Valor("select estado from pendentes where id = 1"));
             Assert.Equal("No email address", Valor("select message from pendentes where id = 1"));
             Assert.Empty(Directory.GetFiles(Documentos));

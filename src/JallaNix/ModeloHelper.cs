@@ -133,10 +133,10 @@ namespace JallaNix
                     template = template.Replace("@se-debito@", string.Empty);
                 }
             } else {
-                List<IElement> p = HTMLWorker.ParseToList(new StringReader(template), null);
-                for (int k = 0; k < p.Count; k++) { document.Add(p[k]); }
                 template = template.Replace("@transf@", string.Empty);
                 template = template.Replace("@se-debito@", string.Empty);
+                List<IElement> p = HTMLWorker.ParseToList(new StringReader(template), null);
+                for (int k = 0; k < p.Count; k++) { document.Add(p[k]); }
             }
             return template;
         }
@@ -180,7 +180,7 @@ namespace JallaNix
             bf.FontType = BaseFont.FONT_TYPE_TT;
             cb.SetFontAndSize(bf, 6f);
             cb.BeginText();
-            cb.ShowTextAligned(Rectangle.ALIGN_LEFT, report.Pagador.PagadorNome + " ou ", 185, 250, 90);
+            cb.ShowTextAligned(Rectangle.ALIGN_LEFT, report.Pagador.PagadorConjuge.Length > 0 ? report.Pagador.PagadorNome + " ou " : report.Pagador.PagadorNome, 185, 250, 90);
             if (report.Procurador.ProcuradorNome.Trim().Length > 0)
             {
                 cb.ShowTextAligned(Rectangle.ALIGN_LEFT, report.Pagador.PagadorConjuge + " a/c " + report.Procurador.ProcuradorNome, 195, 250, 90);
@@ -359,7 +359,7 @@ namespace JallaNix
                 cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 if (memCondominioMorada1.Length > 0) {
-                    cell = new PdfPCell(new Phrase((memCondominioMorada1.Length > 0 ? memCondominioMorada1[0] : " ") + (report.Procurador.ProcuradorNome.Trim().Length > 0? "A/c " +report.Procurador.ProcuradorNome:string.Empty), new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
+                    cell = new PdfPCell(new Phrase((memCondominioMorada1.Length > 0 ? memCondominioMorada1[0] : " ") + (report.Procurador.ProcuradorNome.Trim().Length > 0? " A/c " +report.Procurador.ProcuradorNome:string.Empty), new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                     cell.Border = 0; part2.AddCell(cell);
                     cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                     cell.Border = 0; part2.AddCell(cell);

@@ -441,6 +441,7 @@ namespace JallaNix
                 }
 
             }
+            cn.Close();
 
 
         }
@@ -571,6 +572,12 @@ namespace JallaNix
                     }
                     catch (Exception e)
                     {
+                        try
+                        {
+                            doc.Close();
+                        }
+                        catch (Exception ex) { }
+
                         Console.Error.WriteLine(e.StackTrace);
                         Console.Error.WriteLine(e.Message);
 
@@ -615,6 +622,12 @@ namespace JallaNix
                     }
                     catch (Exception e)
                     {
+                        try
+                        {
+                            doc.Close();
+                        }
+                        catch (Exception ex) { }
+
                         Console.Error.WriteLine(e.StackTrace);
                         Console.Error.WriteLine(e.Message);
 
@@ -629,6 +642,12 @@ namespace JallaNix
             }
             catch (Exception e)
             {
+                try
+                {
+                    doc.Close();
+                }
+                catch (Exception ex) { }
+
                 Console.Error.WriteLine(e.StackTrace);
                 Console.Error.WriteLine(e.Message);
 
@@ -728,7 +747,8 @@ namespace JallaNix
                 {
                     if (!report.CartaRegistoGenerated)
                     {
-                        fcartar = generatePDFR(pendente, report, out proceed);
+                        fcartar = generatePDFR(pendente, report, out bool proceedR);
+                        proceed = proceed && proceedR;
                     }
                 }
                 if (exceptioned)
@@ -801,6 +821,12 @@ namespace JallaNix
             }
             catch (Exception e)
             {
+                try
+                {
+                    doc.Close();
+                }
+                catch (Exception ex) { }
+
                 Console.Error.WriteLine(e.StackTrace);
                 Console.Error.WriteLine(e.Message);
 
@@ -844,6 +870,12 @@ namespace JallaNix
             }
             catch (Exception e)
             {
+                try
+                {
+                    doc.Close();
+                }
+                catch (Exception ex) { }
+
                 Console.Error.WriteLine(e.StackTrace);
                 Console.Error.WriteLine(e.Message);
 
@@ -1215,6 +1247,8 @@ namespace JallaNix
                 }
 
             }
+            reader.Close();
+            cn.Close();
 
             return pagadores;
         }

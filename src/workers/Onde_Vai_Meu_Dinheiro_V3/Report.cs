@@ -97,8 +97,7 @@ namespace JallaNix
                         }
                         else
                         {
-                            columnPos = 0;//Not necessary. Just do it to avoid error...
-                            lincol.HorizontalAlignment = alignments[columnPos];
+                            lincol.HorizontalAlignment = Element.ALIGN_LEFT;
                         }
                         datatable.AddCell(lincol);
                         columnPos++;
@@ -122,7 +121,7 @@ namespace JallaNix
                         }
 
                         //write empty cells to fill up line... minus position of total acumulated 2 columns
-                        for (int i=0, l= (alignments.Count-2); i< l; i++)
+                        for (int i=0, l= (colsSize.Count-2); i< l; i++)
                         {
                             PdfPCell emptyCell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 8, Font.NORMAL, BaseColor.BLACK)));
                             emptyCell.Border = first ? PdfPCell.NO_BORDER : PdfPCell.TOP_BORDER;
