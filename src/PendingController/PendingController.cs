@@ -572,11 +572,7 @@ namespace JallaNix
                     }
                     catch (Exception e)
                     {
-                        try
-                        {
-                            doc.Close();
-                        }
-                        catch (Exception ex) { }
+                        closeDocument(doc);
 
                         Console.Error.WriteLine(e.StackTrace);
                         Console.Error.WriteLine(e.Message);
@@ -622,11 +618,7 @@ namespace JallaNix
                     }
                     catch (Exception e)
                     {
-                        try
-                        {
-                            doc.Close();
-                        }
-                        catch (Exception ex) { }
+                        closeDocument(doc);
 
                         Console.Error.WriteLine(e.StackTrace);
                         Console.Error.WriteLine(e.Message);
@@ -642,11 +634,7 @@ namespace JallaNix
             }
             catch (Exception e)
             {
-                try
-                {
-                    doc.Close();
-                }
-                catch (Exception ex) { }
+                closeDocument(doc);
 
                 Console.Error.WriteLine(e.StackTrace);
                 Console.Error.WriteLine(e.Message);
@@ -821,11 +809,7 @@ namespace JallaNix
             }
             catch (Exception e)
             {
-                try
-                {
-                    doc.Close();
-                }
-                catch (Exception ex) { }
+                closeDocument(doc);
 
                 Console.Error.WriteLine(e.StackTrace);
                 Console.Error.WriteLine(e.Message);
@@ -870,11 +854,7 @@ namespace JallaNix
             }
             catch (Exception e)
             {
-                try
-                {
-                    doc.Close();
-                }
-                catch (Exception ex) { }
+                closeDocument(doc);
 
                 Console.Error.WriteLine(e.StackTrace);
                 Console.Error.WriteLine(e.Message);
@@ -893,6 +873,16 @@ namespace JallaNix
             }
 
             return fcartarpath3;
+        }
+
+        // Closes a document that an error interrupted, so that its file is not left open.
+        private void closeDocument(Document doc)
+        {
+            try
+            {
+                doc.Close();
+            }
+            catch (Exception ex) { }
         }
 
         private Object getExtension(bool enviarEmail, bool enviarCarta, bool enviarCartaReg, bool enviarCartaRegAR)
