@@ -1,0 +1,7 @@
+namespace JallaNix.DTO.LaundryOS
+{
+    public class UserNotification
+    {
+        public string RegID { get; set; }
+    }
+}
