@@ -1,20 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
-using System.Data;
 using System.Data.SqlClient;
-
-
-using JallaNix.DTO;
-
-
-using iTextSharp;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.draw;
-
-
+using System.Text;
 
 namespace JallaNix
 {
@@ -25,7 +11,7 @@ namespace JallaNix
         {
             List<Pagador> payersList = new List<Pagador>();
             
-            using (System.Data.SqlClient.SqlConnection sqlConnection1 = new System.Data.SqlClient.SqlConnection(ConnectionString))
+            using (SqlConnection connection = new SqlConnection(ConnectionString))
             {
 
             
@@ -42,11 +28,11 @@ namespace JallaNix
                 query.Append("where obs not like ('%|Excluir|%')  ");
                 query.Append("order by codpagador ");
 
-                sqlConnection1.Open();
+                connection.Open();
 
-                System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(query.ToString(), sqlConnection1);
+                SqlCommand cmd = new SqlCommand(query.ToString(), connection);
 
-                System.Data.SqlClient.SqlDataReader reader = cmd.ExecuteReader();
+                SqlDataReader reader = cmd.ExecuteReader();
                 Pagador toAdd = new Pagador();
 
                 while (reader.Read())

@@ -1,4 +1,4 @@
-// Stand-in for iTextSharp 5 (iTextSharp.text.html.simpleparser and .pdf.draw): HTMLWorker reads the
+// Stand-in for iTextSharp 5 (iTextSharp.text.html.simpleparser): HTMLWorker reads the
 // templates' HTML (text, b/strong, br, p/div, entities such as &nbsp;) with HtmlAgilityPack into paragraphs.
 using System.Collections.Generic;
 using System.IO;
@@ -58,13 +58,5 @@ namespace iTextSharp.text.html.simpleparser
             }
             paragrafo = new Paragraph();
         }
-    }
-}
-
-namespace iTextSharp.text.pdf.draw
-{
-    // Named only by a using directive in the workers' PendingController.
-    internal class LineSeparator
-    {
     }
 }

@@ -1,9 +1,0 @@
-namespace JallaNix
-{
-    public enum TipoInsolvente
-    {
-        Insolvente = 0,
-        Credor = 1,
-        Outro = 2
-    }
-}

@@ -1,7 +1,0 @@
-namespace JallaNix.DTO.LaundryOS
-{
-    public class UserNotification
-    {
-        public string RegID { get; set; }
-    }
-}
