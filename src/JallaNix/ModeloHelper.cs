@@ -157,7 +157,7 @@ namespace JallaNix
 
         public void parseAR(PendingReport report, Document document, PdfWriter pdfwrt)
         {
-            String[] memCondominioMorada = (report.Procurador.ProcuradorMorada != null && report.Procurador.ProcuradorMorada.Trim().Length > 0? 
+            String[] memDestinatarioMorada = (report.Procurador.ProcuradorMorada != null && report.Procurador.ProcuradorMorada.Trim().Length > 0? 
                 report.Procurador.ProcuradorMorada : 
                 (report.Pagador.PagadorMoradaFacturacao != null  && report.Pagador.PagadorMoradaFacturacao.Length > 0 ? 
                     report.Pagador.PagadorMoradaFacturacao : 
@@ -189,24 +189,24 @@ namespace JallaNix
             {
                 cb.ShowTextAligned(Rectangle.ALIGN_LEFT, report.Pagador.PagadorConjuge, 195, 250, 90);
             }
-            if (memCondominioMorada.Length > 3)
+            if (memDestinatarioMorada.Length > 3)
             {
                 int posX = 200;
                 int margin = 7;
-                if (memCondominioMorada.Length > 0) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[0], posX, 250, 90); }
-                if (memCondominioMorada.Length > 1) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[1], posX + margin, 250, 90); }
-                if (memCondominioMorada.Length > 2) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[2], posX + margin * 2, 250, 90); }
-                if (memCondominioMorada.Length > 3) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[3], posX + margin * 3, 250, 90); }
-                if (memCondominioMorada.Length > 4) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[4], posX + margin * 4, 250, 90); }
-                if (memCondominioMorada.Length > 5) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[5], posX + margin * 5, 250, 90); }
+                if (memDestinatarioMorada.Length > 0) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[0], posX, 250, 90); }
+                if (memDestinatarioMorada.Length > 1) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[1], posX + margin, 250, 90); }
+                if (memDestinatarioMorada.Length > 2) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[2], posX + margin * 2, 250, 90); }
+                if (memDestinatarioMorada.Length > 3) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[3], posX + margin * 3, 250, 90); }
+                if (memDestinatarioMorada.Length > 4) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[4], posX + margin * 4, 250, 90); }
+                if (memDestinatarioMorada.Length > 5) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[5], posX + margin * 5, 250, 90); }
             }
             else
             {
                 int posX = 205;
                 int margin = 10;
-                if (memCondominioMorada.Length > 0) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[0], posX, 250, 90); }
-                if (memCondominioMorada.Length > 1) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[1], posX + margin, 250, 90); }
-                if (memCondominioMorada.Length > 2) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[2], posX + margin * 2, 250, 90); }
+                if (memDestinatarioMorada.Length > 0) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[0], posX, 250, 90); }
+                if (memDestinatarioMorada.Length > 1) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[1], posX + margin, 250, 90); }
+                if (memDestinatarioMorada.Length > 2) { cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[2], posX + margin * 2, 250, 90); }
             }
             cb.ShowTextAligned(Rectangle.ALIGN_LEFT, report.Condominio.CondominioNome, 265, 550, 0);
 
@@ -347,7 +347,7 @@ namespace JallaNix
             cell = new PdfPCell(new Phrase("N. REGISTO", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
             cell.Border = Rectangle.BOTTOM_BORDER; part2.AddCell(cell);
             foreach(PendingReport report in list) {
-                String[] memCondominioMorada1 = (report.Procurador.ProcuradorMorada != null && report.Procurador.ProcuradorMorada.Trim().Length > 0 ? 
+                String[] memDestinatarioMorada = (report.Procurador.ProcuradorMorada != null && report.Procurador.ProcuradorMorada.Trim().Length > 0 ? 
                     report.Procurador.ProcuradorMorada : 
                     (report.Pagador.PagadorMoradaFacturacao != null && report.Pagador.PagadorMoradaFacturacao.Length > 0 ? 
                         report.Pagador.PagadorMoradaFacturacao : 
@@ -358,33 +358,33 @@ namespace JallaNix
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
-                if (memCondominioMorada1.Length > 0) {
-                    cell = new PdfPCell(new Phrase((memCondominioMorada1.Length > 0 ? memCondominioMorada1[0] : " ") + (report.Procurador.ProcuradorNome.Trim().Length > 0? " A/c " +report.Procurador.ProcuradorNome:string.Empty), new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
+                if (memDestinatarioMorada.Length > 0) {
+                    cell = new PdfPCell(new Phrase((memDestinatarioMorada.Length > 0 ? memDestinatarioMorada[0] : " ") + (report.Procurador.ProcuradorNome.Trim().Length > 0? " A/c " +report.Procurador.ProcuradorNome:string.Empty), new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                     cell.Border = 0; part2.AddCell(cell);
                     cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                     cell.Border = 0; part2.AddCell(cell);
                     cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                     cell.Border = 0; part2.AddCell(cell);
                 }
-                cell = new PdfPCell(new Phrase(memCondominioMorada1.Length > 1 ? memCondominioMorada1[1] : " ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
+                cell = new PdfPCell(new Phrase(memDestinatarioMorada.Length > 1 ? memDestinatarioMorada[1] : " ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
-                cell = new PdfPCell(new Phrase(memCondominioMorada1.Length > 2 ? memCondominioMorada1[2] : " ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
+                cell = new PdfPCell(new Phrase(memDestinatarioMorada.Length > 2 ? memDestinatarioMorada[2] : " ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase("", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
-                cell = new PdfPCell(new Phrase(memCondominioMorada1.Length > 3 ? memCondominioMorada1[3] : " ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
+                cell = new PdfPCell(new Phrase(memDestinatarioMorada.Length > 3 ? memDestinatarioMorada[3] : " ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase("X", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase(report.CodigoRegisto, new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = 0; part2.AddCell(cell);
-                cell = new PdfPCell(new Phrase(memCondominioMorada1.Length > 4 ? (memCondominioMorada1.Length > 5 ? memCondominioMorada1[4] + " / " + memCondominioMorada1[5] : memCondominioMorada1[4]) : "", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
+                cell = new PdfPCell(new Phrase(memDestinatarioMorada.Length > 4 ? (memDestinatarioMorada.Length > 5 ? memDestinatarioMorada[4] + " / " + memDestinatarioMorada[5] : memDestinatarioMorada[4]) : "", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.Border = Rectangle.BOTTOM_BORDER; part2.AddCell(cell);
                 cell = new PdfPCell(new Phrase(" ", new Font(Font.FontFamily.HELVETICA, 9, Font.NORMAL, BaseColor.BLACK)));
                 cell.HorizontalAlignment = Element.ALIGN_CENTER;
@@ -397,7 +397,7 @@ namespace JallaNix
 
         public void parseR(PendingReport report, Document document, PdfWriter pdfwrt)
         {
-            String[] memCondominioMorada = (report.Procurador.ProcuradorMorada != null && report.Procurador.ProcuradorMorada.Trim().Length > 0 ? 
+            String[] memDestinatarioMorada = (report.Procurador.ProcuradorMorada != null && report.Procurador.ProcuradorMorada.Trim().Length > 0 ? 
                 report.Procurador.ProcuradorMorada : 
                 (report.Pagador.PagadorMoradaFacturacao != null && report.Pagador.PagadorMoradaFacturacao.Length > 0 ? 
                     report.Pagador.PagadorMoradaFacturacao : 
@@ -420,9 +420,9 @@ namespace JallaNix
                 cb.ShowTextAligned(Rectangle.ALIGN_LEFT, report.Pagador.PagadorConjuge, posX, posY - margin, 0);
             }
 
-            if (memCondominioMorada.Length > 0) cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[0], posX, posY - margin - margin, 0);
-            if (memCondominioMorada.Length > 1) cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[1], posX, posY - margin - margin - margin, 0);
-            if (memCondominioMorada.Length > 2) cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memCondominioMorada[2], posX, posY - margin - margin - margin - margin, 0);
+            if (memDestinatarioMorada.Length > 0) cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[0], posX, posY - margin - margin, 0);
+            if (memDestinatarioMorada.Length > 1) cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[1], posX, posY - margin - margin - margin, 0);
+            if (memDestinatarioMorada.Length > 2) cb.ShowTextAligned(Rectangle.ALIGN_LEFT, memDestinatarioMorada[2], posX, posY - margin - margin - margin - margin, 0);
             cb.EndText();
 
             posX = 220; posY = 613;
