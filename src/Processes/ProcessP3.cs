@@ -204,7 +204,7 @@ namespace JallaNix.Processes
 
             try
             {
-                string retval = SendHTTPRequest(data, method, url, out httpStatusCode);
+                SendHTTPRequest(data, method, url, out httpStatusCode);
             }
             catch (Exception ex)
             {
@@ -236,7 +236,7 @@ namespace JallaNix.Processes
             }
             
 
-            string retval = SendHTTPRequest(data, method, url, out httpStatusCode);
+            SendHTTPRequest(data, method, url, out httpStatusCode);
         }
 
 
@@ -261,7 +261,7 @@ namespace JallaNix.Processes
                         data.Add("dthora", a.DataHora.ToString());
                         string method = "POST";
                         string url = LocationManager.URL;
-                        string retval = this.SendHTTPRequest(data, method, url, out httpStatusCode);
+                        this.SendHTTPRequest(data, method, url, out httpStatusCode);
                         if (httpStatusCode == HttpStatusCode.OK && a.ReasonID == 1)
                         {
                             try
@@ -357,7 +357,6 @@ namespace JallaNix.Processes
             }
             catch (Exception ex)
             {
-                string texto = ex.Message;
             }
             return dataTemp;
         }
@@ -391,7 +390,6 @@ namespace JallaNix.Processes
             }
             catch (Exception ex)
             {
-                string texto = ex.Message;
             }
             return lstAlertas;
         }
