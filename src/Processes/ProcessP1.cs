@@ -9,9 +9,9 @@ namespace JallaNix.Processes
         {
             PendingController pController = new PendingController();
             pController.ConnectionString = this.LocationManager.ConnectionString;
-            Dictionary<String, Pendentes>  dicPendetens =  pController.retrievePendentes();
-            Dictionary<String, List<PendingReport>> dicPendingReport = pController.retrieve(dicPendetens);
-            pController.execute(dicPendetens, dicPendingReport);
+            Dictionary<String, Pendentes>  dicPendentes =  pController.retrievePendentes();
+            Dictionary<String, List<PendingReport>> dicPendingReport = pController.retrieve(dicPendentes);
+            pController.execute(dicPendentes, dicPendingReport);
 
             try
             {
