@@ -30,7 +30,7 @@ namespace JallaNix
             if (report.Procurador.ProcuradorCodigo.Trim().Length == 0)
             {
                 String titCarta = String.Format("<b>{0}</b><br/>", report.Pagador.PagadorConjuge);
-                String nmCarta = String.Format("{0}", report.Pagador.PagadorConjuge.Length > 0 ? report.Pagador.PagadorNome + " ou " : report.Pagador.PagadorNome);
+                String nmCarta = report.Pagador.PagadorConjuge.Length > 0 ? report.Pagador.PagadorNome + " ou " : report.Pagador.PagadorNome;
                 template = template.Replace("@nome@", nmCarta);
                 template = template.Replace("@conjuge@", report.Pagador.PagadorConjuge.Length > 0 ? titCarta : "");
                 template = template.Replace("@morada1@", linhaPagadorMorada.Length>0 ? linhaPagadorMorada[0] : "");
@@ -42,7 +42,7 @@ namespace JallaNix
                 String titCartaSocial = String.Format("<b>a/c {1}</b><br/>", report.Pagador.PagadorConjuge, report.Procurador.ProcuradorNome);
                 String[] linhaProcuradorMorada = report.Procurador.ProcuradorMorada.Split('\n');
                 String nmCarta =
-                String.Format("{0}",  report.Pagador.PagadorConjuge.Length > 0 ? report.Pagador.PagadorNome + " ou " : report.Pagador.PagadorNome);
+                report.Pagador.PagadorConjuge.Length > 0 ? report.Pagador.PagadorNome + " ou " : report.Pagador.PagadorNome;
                 template = template.Replace("@nome@", nmCarta);
                 template = template.Replace("@conjuge@", (report.Pagador.PagadorConjuge.Length>0?titCarta:titCartaSocial));
                 template = template.Replace("@morada1@", linhaProcuradorMorada.Length > 0 ? linhaProcuradorMorada[0] : "");

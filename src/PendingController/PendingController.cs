@@ -885,7 +885,7 @@ namespace JallaNix
             catch (Exception ex) { }
         }
 
-        private Object getExtension(bool enviarEmail, bool enviarCarta, bool enviarCartaReg, bool enviarCartaRegAR)
+        private string getExtension(bool enviarEmail, bool enviarCarta, bool enviarCartaReg, bool enviarCartaRegAR)
         {
             String extension = String.Empty;
 
