@@ -109,7 +109,7 @@ namespace JallaNix.Utils
         {
             NameValueCollection nvc = new NameValueCollection();
 
-            if (p.PagadorNIF != null && p.PagadorNIF.Trim().Length > 0 && p.PagadorNIF.Length > 0)
+            if (p.PagadorNIF != null && p.PagadorNIF.Trim().Length > 0)
             {
                 nvc.Add("nome", p.PagadorNIF);
                 nvc.Add("modo", "nif");
@@ -177,7 +177,7 @@ namespace JallaNix.Utils
             {
                 NameValueCollection nvc = new NameValueCollection();
 
-                if (nif != null && nif.Trim().Length > 0 && nif.Length > 0)
+                if (nif != null && nif.Trim().Length > 0)
                 {
                     nvc.Add("nome", nif);
                     nvc.Add("modo", "nif");
